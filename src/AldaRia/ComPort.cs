@@ -10,7 +10,8 @@ namespace AldaRia {
         private SerialPort _port = new SerialPort();
         private string _sPort = "COM?";
         private short _iPort;
-        private string _sSettings;
+        // Starts as the MSComm control did, so a port can be tried before any settings are set.
+        private string _sSettings = "9600,N,8,1";
         private int _iInputLen;
 
         public short CommPort {

@@ -548,7 +548,7 @@ namespace AldaRia
 			menuCom8.Checked = false;
 			// Only one COM menu item is checked at a time. The port number is saved as a setting
 			// for later use.
-			_saveSetting("Comm", "port", "1");
+			_saveSetting("Comm", "Port", "1");
 			m_cAuditFile.Log("Changed to Comm Port 1");
 		}
 
@@ -562,7 +562,7 @@ namespace AldaRia
 			menuCom6.Checked = false;
 			menuCom7.Checked = false;
 			menuCom8.Checked = false;
-			_saveSetting("Comm", "port", "2");
+			_saveSetting("Comm", "Port", "2");
 			m_cAuditFile.Log("Changed to Comm Port 2");
 		}
 
@@ -576,7 +576,7 @@ namespace AldaRia
 			menuCom7.Checked = false;
 			menuCom8.Checked = false;
 			menuCom4.Checked = false;
-			_saveSetting("Comm", "port", "3");
+			_saveSetting("Comm", "Port", "3");
 			m_cAuditFile.Log("Changed to Comm Port 3");
 		}
 
@@ -590,7 +590,7 @@ namespace AldaRia
 			menuCom6.Checked = false;
 			menuCom7.Checked = false;
 			menuCom8.Checked = false;
-			_saveSetting("Comm", "port", "4");
+			_saveSetting("Comm", "Port", "4");
 			m_cAuditFile.Log("Changed to Comm Port 4");
 		}
 
@@ -604,7 +604,7 @@ namespace AldaRia
 			menuCom6.Checked = false;
 			menuCom7.Checked = false;
 			menuCom8.Checked = false;
-			_saveSetting("Comm", "port", "5");
+			_saveSetting("Comm", "Port", "5");
 			m_cAuditFile.Log("Changed to Comm Port 5");
 		}
 
@@ -618,7 +618,7 @@ namespace AldaRia
 			menuCom6.Checked = true;
 			menuCom7.Checked = false;
 			menuCom8.Checked = false;
-			_saveSetting("Comm", "port", "6");
+			_saveSetting("Comm", "Port", "6");
 			m_cAuditFile.Log("Changed to Comm Port 6");
 		}
 
@@ -632,7 +632,7 @@ namespace AldaRia
 			menuCom6.Checked = false;
 			menuCom7.Checked = true;
 			menuCom8.Checked = false;
-			_saveSetting("Comm", "port", "7");
+			_saveSetting("Comm", "Port", "7");
 			m_cAuditFile.Log("Changed to Comm Port 7");
 		}
 
@@ -646,7 +646,7 @@ namespace AldaRia
 			menuCom6.Checked = false;
 			menuCom7.Checked = false;
 			menuCom8.Checked = true;
-			_saveSetting("Comm", "port", "8");
+			_saveSetting("Comm", "Port", "8");
 			m_cAuditFile.Log("Changed to Comm Port 8");
 		}
 

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Windows.Forms;
 using System.Diagnostics;
 using System.Threading;
+using libSelrotra;
 
 namespace AldaRia
 {
@@ -22,9 +23,86 @@ namespace AldaRia
 		private static bool m_bSelectAll	 = false;
 		
 		private static int	m_iClear	 = 0;
+
+		private const int	NUM_ADDRESSES		= 32;	// highest mux address searched
+		private const int	NUM_DEVICES			= 300;	// channels per mux
+		private const int	DEVICE_RETRY_COUNT	= 3;
+		private const int	GMSN_LENGTH			= 47;	// shortest identification reply
+		private const string KEY				= "Application";
+
+		/// <summary>
+		/// One channel record after the channel number, in the order SendWriteDevice sends it.
+		/// </summary>
+		private struct DeviceInfo
+		{
+			public byte bytChannelStatus;
+			public byte bytDeviceID;
+			public byte bytTransIDHigh;
+			public byte bytTransIDMid;
+			public byte bytTransIDLo;
+			public byte bytProdTypeID;
+			public byte bytStatus1;
+			public byte bytStatus0;
+			public byte bytOldDevStatus1;
+			public byte bytOldDevStatus0;
+			public byte bytCiftHi;
+			public byte bytCiftLo;
+			public byte bytLowBattHi;
+			public byte bytLowBattLo;
+		}
+
+		private DeviceInfo	m_stcDeviceInfo;
+		private short		m_bytCkSum;
+		private string		m_strSend			= "";
+		private string		m_strDeviceInput	= "";
+
+		private int	m_iFunction;
+		private int	m_iAddress;
+		private int	m_iWriteWizardState;
+		private int	m_iClearWizardState;
+		private int	m_iAddWizardState;
+		private int	m_iBackupWizardState;
+		private int	m_iTransIDLen;
+		private int	m_iWaitTime;
+
+		private string	m_strPort;
+		private string	m_strBaud;
+		private string	m_strParity;
+		private string	m_strDataBits;
+		private string	m_strStopBits;
+		private string	m_strWaitTime;
+		private string	m_strPartNum			= "";
+		private string	m_strBackupFileName		= "";
+		private string	m_strRestoreFileName	= "";
+		private string	m_strPrintFile			= "RX900UT.wdp";
+
+		private PictureBox	m_picTemp		= new PictureBox();
+		private AuditFile	m_cAuditFile	= new AuditFile();
+		private ComPort		axMSComm1		= new ComPort();
 		
 		#endregion
 		#region Constructor, Dispose, & Main
+
+		public frmMain()
+		{
+			InitializeComponent();
+			_initPaths();
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && components != null)
+			{
+				components.Dispose();
+			}
+			base.Dispose(disposing);
+		}
+
+		[STAThread]
+		static void Main()
+		{
+			Application.Run(new frmMain());
+		}
 		
 		#region Add Wizard
 
@@ -325,6 +403,98 @@ namespace AldaRia
 			pnlBackup1.Visible = true;
 			pnlBackup2.Visible = false;
             tbcAddWizard.SelectedTab = tabAddTrans2;
+		}
+
+
+		/* Channel table of the mux being added to */
+
+		/// <summary>
+		/// The transmitter registered on each zero-based channel, as its four ID bytes in eight hex
+		/// characters; null where the channel is empty.
+		/// </summary>
+		private string[] m_astrChannelIDs = new string[NUM_DEVICES];
+
+		/// <summary>
+		/// Reads every channel of the mux into m_astrChannelIDs. Returns false when the port fails
+		/// or the user stops.
+		/// </summary>
+		private bool memGetAllChannels(byte bytAddress)
+		{
+			int iChannel;
+			int iRetries;
+			bool bRead = false;
+			string strPrompt = lblAddMessage2.Text;
+
+			try
+			{
+				// Next on the backup step sets m_bStop to end the backup, so it is reset here.
+				m_bStop = false;
+				if (CheckCommPort() == 0)
+				{
+					m_bInProgress = true;
+					this.Cursor = Cursors.AppStarting;
+					for (iChannel = 1; iChannel <= NUM_DEVICES && !m_bStop; iChannel++)
+					{
+						lblAddMessage2.Text = "Reading Wireless Mux # " + bytAddress + " Channel #" + iChannel;
+						m_strDeviceInput = "";
+						iRetries = 0;
+						while (m_strDeviceInput.Length != 23 && !m_bStop)
+						{
+							SendReadDevice(bytAddress, iChannel - 1);
+							if (iRetries == DEVICE_RETRY_COUNT)
+							{
+								m_cAuditFile.Log("Comm Error during Add");
+								strPrompt = "There is a problem communicating with the device.  Please check all connections.";
+								lblAddMessage2.Text = strPrompt;
+							}
+							iRetries++;
+						}
+						if (m_bStop)
+							break;
+						// ID bytes FF FF FF mark an empty channel.
+						byte[] bDevice = StrUtils.bytesFromString(m_strDeviceInput);
+						m_astrChannelIDs[iChannel - 1] = null;
+						if (bDevice[10] != 0xFF || bDevice[11] != 0xFF || bDevice[12] != 0xFF)
+							m_astrChannelIDs[iChannel - 1] = String.Format("{0:X2}{1:X2}{2:X2}{3:X2}", bDevice[9], bDevice[10], bDevice[11], bDevice[12]);
+					}
+					bRead = !m_bStop;
+				}
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show("0x20: There was an error: " + ex.Message, VersionInfo.m_strProgramTitle);
+			}
+			lblAddMessage2.Text = strPrompt;
+			this.Cursor = Cursors.Default;
+			m_bInProgress = false;
+			m_bStop = false;
+			return bRead;
+		}
+
+		private bool memCheckChannel(int iChannelAddr)
+		{
+			return m_astrChannelIDs[iChannelAddr] != null;
+		}
+
+		/// <summary>
+		/// True, after telling the user where, when the transmitter is already on a channel.
+		/// </summary>
+		private bool memCheckForTransmitter(string strTransmitterID)
+		{
+			for (int i = 0; i < NUM_DEVICES; i++)
+			{
+				if (String.Compare(m_astrChannelIDs[i], strTransmitterID, true) == 0)
+				{
+					MessageBox.Show(this, "This transmitter is already registered on channel " + (i + 1) + ".", VersionInfo.m_strProgramTitle, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+					return true;
+				}
+			}
+			return false;
+		}
+
+		private void memAddTransmitter(string strTransmitterID, int iChannelAddr)
+		{
+			m_astrChannelIDs[iChannelAddr] = strTransmitterID.ToUpper();
 		}
 		#endregion
 		#region MousEnter/MouseLeave

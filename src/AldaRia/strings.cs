@@ -11,7 +11,8 @@ namespace AldaRia {
             return (int)b;
         }
         public static double Val( string s ) {
-            return Convert.ToDouble( s );
+            // Visual Basic's Val: the leading number only, "&H" hex, blanks skipped, 0 for none.
+            return Microsoft.VisualBasic.Conversion.Val( s );
         }
     }
     public class Strings {
