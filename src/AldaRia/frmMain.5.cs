@@ -427,9 +427,10 @@ namespace AldaRia
 			try {
 
 				// The print file lives in the documents folder and is opened in Notepad for the
-				// user to print.
+				// user to print. Quoted so that a path containing spaces reaches Notepad as one
+				// argument.
 				string filePath = StrUtils.joinPath(VersionInfo.docsPath(), m_strPrintFile);
-				System.Diagnostics.Process.Start("Notepad.exe", filePath);
+				System.Diagnostics.Process.Start("Notepad.exe", "\"" + filePath + "\"");
 			
 			}catch(System.Exception excep) {
 				this.Cursor = Cursors.Default;
