@@ -23,7 +23,7 @@ EMPTY = bytes([0xFF] * 14)
 SEEDED = {  # channel (zero-based): device number, three ID bytes
     0: bytes([3, 0x0A, 0xB3, 0x05]),
     1: bytes([3, 0x12, 0x34, 0x56]),
-    11: bytes([1, 0xAB, 0xCD, 0xEF]),
+    39: bytes([1, 0xAB, 0xCD, 0xEF]),
 }
 
 
