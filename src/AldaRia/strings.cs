@@ -17,8 +17,8 @@ namespace AldaRia {
     }
     public class Strings {
         public static byte Asc( char ch ) {
-            // Keeps only the low 8 bits of the character code, without any code page.
-            return (byte)ch;
+            // The character's byte in the system ANSI code page, the reverse of Chr.
+            return Encoding.Default.GetBytes( new char[]{ch} )[0];
         }
         public static string Chr( byte charCode ) {
             return Encoding.Default.GetString( new byte[]{charCode} );
