@@ -16,7 +16,7 @@ python3 "$here/rx900_bus.py" COM1 &
 bus=$!
 python3 "$here/trl8080_board.py" /dev/ttyUSB9 &
 board=$!
-trap 'kill $bus $board' EXIT
+trap 'kill $bus $board; rm -f COM1 /dev/ttyUSB9' EXIT
 # Windows lists the present serial ports here; Setup > Com Ports enables its entries from it.
 csharp -e 'Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\HARDWARE\DEVICEMAP\SERIALCOMM", @"\Device\Serial0", "COM1");'
 while [ ! -e COM1 ] || [ ! -e /dev/ttyUSB9 ]; do sleep 0.1; done

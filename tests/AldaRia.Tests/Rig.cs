@@ -28,6 +28,7 @@ namespace AldaRia.Tests {
         public static readonly List<string> Messages = new List<string>();
         public static readonly string Stubs = _findStubs();
         static string _unexpected;
+        static ExceptionDispatchInfo _laterError;
 
         static Rig() {
             Thread t = new Thread(() => {
@@ -55,13 +56,16 @@ namespace AldaRia.Tests {
                     _answers.Clear();
                     Messages.Clear();
                     _unexpected = null;
+                    _laterError = null;
                     Directory.SetCurrentDirectory(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName);
                     Registry.CurrentUser.DeleteSubKeyTree(REGISTRY, false);
                     if (Directory.Exists(VersionInfo.docsPath()))
                         Directory.Delete(VersionInfo.docsPath(), true);
                     body();
+                    if (_laterError != null)
+                        _laterError.Throw();
                 } catch (Exception e) {
-                    err = ExceptionDispatchInfo.Capture(e);
+                    err = _laterError ?? ExceptionDispatchInfo.Capture(e);
                 } finally {
                     foreach (Form f in new ArrayList(Application.OpenForms))
                         f.Dispose();
@@ -112,8 +116,11 @@ namespace AldaRia.Tests {
         /// <summary>A stand-in from stubs/, running until disposed.</summary>
         public sealed class Stand : IDisposable {
             readonly Process _p;
+            readonly string _link;
 
             public Stand(string script, string args, string link) {
+                _link = link;
+                File.Delete(link);
                 ProcessStartInfo psi = new ProcessStartInfo("python3", "\"" + Path.Combine(Stubs, script) + "\" " + args);
                 psi.UseShellExecute = false;
                 _p = Process.Start(psi);
@@ -123,6 +130,7 @@ namespace AldaRia.Tests {
             public void Dispose() {
                 _p.Kill();
                 _p.WaitForExit();
+                File.Delete(_link);
             }
         }
 
@@ -136,7 +144,19 @@ namespace AldaRia.Tests {
         public static void Later(int ms, Action action) {
             System.Windows.Forms.Timer t = new System.Windows.Forms.Timer();
             t.Interval = ms;
-            t.Tick += delegate { t.Stop(); t.Dispose(); action(); };
+            t.Tick += delegate {
+                t.Stop();
+                t.Dispose();
+                try {
+                    action();
+                } catch (Exception e) {
+                    // Reported when the test ends; the dialogs it left open are closed.
+                    _laterError = _laterError ?? ExceptionDispatchInfo.Capture(e);
+                    foreach (Form f in new ArrayList(Application.OpenForms))
+                        if (f.Modal)
+                            f.Close();
+                }
+            };
             t.Start();
         }
 
