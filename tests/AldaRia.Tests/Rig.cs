@@ -20,13 +20,13 @@ namespace AldaRia.Tests {
     /// </summary>
     public static class Rig {
         const BindingFlags ANY = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-        public const string REGISTRY = @"Software\Northwind Alarm Co\RX900";
+        const string REGISTRY = @"Software\Northwind Alarm Co\RX900";
 
         static readonly BlockingCollection<Action> _work = new BlockingCollection<Action>();
         static readonly Queue<string> _answers = new Queue<string>();
         /// <summary>The text of every message box shown, in order.</summary>
         public static readonly List<string> Messages = new List<string>();
-        public static readonly string Stubs = _findStubs();
+        static readonly string Stubs = _findStubs();
         static string _unexpected;
         static ExceptionDispatchInfo _laterError;
 
@@ -45,8 +45,8 @@ namespace AldaRia.Tests {
         }
 
         /// <summary>
-        /// Runs a test on the UI thread, in a fresh working folder, with the program's settings and
-        /// documents folder as on a machine where it has run once (or never, with firstRun).
+        /// Runs a test on the UI thread, in a fresh working folder, with no settings and no documents
+        /// folder, as on a machine where the program never ran.
         /// </summary>
         public static void Run(Action body) {
             ExceptionDispatchInfo err = null;
