@@ -101,7 +101,12 @@ namespace AldaRia
 		[STAThread]
 		static void Main()
 		{
-			Application.Run(new frmMain());
+			frmMain frm = new frmMain();
+			// The window is created here, so that Load runs when Run shows the form: under Mono a
+			// form disabled in a Load raised while its window is created (pingComPorts on the
+			// first start) never takes input again once it is enabled.
+			IntPtr handle = frm.Handle;
+			Application.Run(frm);
 		}
 		
 		#region Add Wizard

@@ -98,6 +98,8 @@ namespace AldaRia.Tests {
             typeof(frmMain).GetField("m_bClearComplete", ANY).SetValue(null, true);
             typeof(frmMain).GetField("m_iClear", ANY).SetValue(null, 0);
             frmMain f = new frmMain();
+            // As frmMain.Main does: the window is created before the form is shown.
+            IntPtr handle = f.Handle;
             f.Show();
             Application.DoEvents();
             return f;
