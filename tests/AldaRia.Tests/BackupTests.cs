@@ -48,7 +48,7 @@ namespace AldaRia.Tests {
                     Assert.Contains("Backup Completed", Rig.Log());
 
                     Rig.Click(f, "btnBackupPrint");
-                    Rig.WaitFor(() => File.Exists("opened.log"), 10);
+                    Rig.WaitFor(() => File.Exists("opened.log") && File.ReadAllText("opened.log").EndsWith("\n"), 10);
                     Assert.Contains("Notepad.exe: " + VersionInfo.docsPath().Replace('\\', '/') + "/RX900UT.wdp", File.ReadAllText("opened.log"));
                 }
             });

@@ -76,7 +76,7 @@ namespace AldaRia.Tests {
                     Rig.Click(d, "btnCancel");
                 });
                 Rig.Click(f, "mnuTrl8080Backup");
-                Rig.WaitFor(() => File.Exists("opened.log"), 10);
+                Rig.WaitFor(() => File.Exists("opened.log") && File.ReadAllText("opened.log").EndsWith("\n"), 10);
                 // Here the running executable is the test host; the file ships beside AldaRia.exe.
                 Assert.Equal("wordpad.exe: " + Path.Combine(VersionInfo.appPath(), "trl8080.rtf"), File.ReadAllText("opened.log").Trim());
                 string rtf = Path.Combine(Path.GetDirectoryName(new Uri(typeof(frmMain).Assembly.CodeBase).LocalPath), "trl8080.rtf");
