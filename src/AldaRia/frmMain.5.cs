@@ -643,6 +643,7 @@ namespace AldaRia
 			try {
 				// The port is left open when it opens, so the caller can use it straight away.
 				axMSComm1.PortOpen = true;
+				m_iWaitTime = (int) Conversion.Val(m_strWaitTime);
 				//Leave Open if valid
 			} catch {
 				bValid = false;

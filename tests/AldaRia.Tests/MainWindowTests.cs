@@ -23,6 +23,10 @@ namespace AldaRia.Tests {
                     Assert.True(Rig.Get<MenuItem>(f, "menuCom1").Checked);
                     Assert.Equal("1", WinReg.GetValue("Comm", "Port"));
                     Assert.Contains("Changed to Comm Port 1", Rig.Log());
+
+                    Rig.Get<NumericUpDown>(f, "nudAddress").Value = 5;
+                    Rig.Click(f, "btnChkConn");
+                    Assert.Equal("Device responded - good connection", Rig.Get<ListView>(f, "lsvDiagnostics").Items[0].SubItems[1].Text);
                 }
             });
         }
