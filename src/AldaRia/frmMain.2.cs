@@ -175,10 +175,10 @@ namespace AldaRia
 			{
 				//set the stop flag
 				m_bStop = true;
+				functionReturnValue = 1;
 				//Modified 02/12/07
 				if (exc.StackTrace.IndexOf("AxMSComm") == -1)
 				{
-					functionReturnValue = 1;
 					MessageBox.Show("0x02: There was an error: " + exc.Message, VersionInfo.m_strProgramTitle);
 				}
 			}
@@ -970,6 +970,8 @@ namespace AldaRia
 					//now reset the string that listens for the device input
 					m_strDeviceInput = "";
 					i = 0;
+					// A stop left over from an earlier search must not cut the retries short.
+					m_bStop = false;
 					while (m_strDeviceInput == "")
 					{
 						SendMessage();
@@ -1099,9 +1101,8 @@ namespace AldaRia
 				}
 				else
 				{
-					// A comm-port failure returns 1, the same code as a current mux. Callers
-					// therefore cannot tell it apart by this code alone.
-					functionReturnValue = 1;
+					// A comm-port failure returns 0, the same code as no response.
+					functionReturnValue = 0;
 				}
 			}
 			catch (Exception exc)

@@ -197,8 +197,8 @@ namespace AldaRia
 			byte m_transmitter = 0;
 
 			try	{
-				// Locks the menus and Back while writing. They are unlocked only on the normal
-				// path below, and the catch leaves them disabled.
+				// Locks the menus and Back while writing. They are unlocked on the normal path
+				// below and in the catch.
 				Cursor = Cursors.AppStarting;
 				m_cAuditFile.Log("Begin Restore File: " + m_strRestoreFileName);
 				m_cAuditFile.Log("Begin Restore Mux:  " + lsvRestoreMuxes.CheckedItems[0].SubItems[2].Text);
@@ -235,15 +235,16 @@ namespace AldaRia
 						if (m_bStop)
 							break;
 						// Pumps UI messages so the Continue and Stop buttons can run during the
-						// restore. The break here leaves only this pause loop. The outer loop
-						// still parses and writes the current line before the stop check at the
-						// top of the next pass ends it.
+						// restore. A stop while paused ends the outer loop too, before the
+						// current line is written.
 						while (m_bPause) {
 							lblRestoreMessage4.Text = "Restore Paused by user.  Please click on the Continue button to continue the restore.  Click on the Return to Main Menu button to exit.";
 							System.Windows.Forms.Application.DoEvents();
 							if (m_bStop)
 								break;
 						}
+						if (m_bStop)
+							break;
 						
 						// the index of fields to parse
 						const int MUX_ADDR = 1;
@@ -374,6 +375,11 @@ namespace AldaRia
 			catch (System.Exception exc) {
 				m_cAuditFile.Log("Exception during Restore " + exc.Message);
 				Cursor = Cursors.Default;
+				axMSComm1.PortOpen = false;
+				m_bInProgress = false;
+				btnBack4.Enabled = true;
+				mnuSetup.Enabled = true;
+				mnuActions.Enabled = true;
                 System.Windows.Forms.MessageBox.Show("0x0F: There was an error: " + exc.Message, VersionInfo.m_strProgramTitle);
 			}
 		}

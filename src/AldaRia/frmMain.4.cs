@@ -42,6 +42,9 @@ namespace AldaRia
                         // tab-change handler treat a click as a stop request instead of starting a
                         // new clear.
                         m_bInProgress = true;
+                        // Cleared here so that a stop left over from an earlier run does not end
+                        // this clear before its first channel.
+                        m_bStop = false;
                         btnClearNext2.Enabled = false;
                         btnClearBack2.Enabled = false;
                         btnClearChannel1.Enabled = false;
@@ -49,8 +52,7 @@ namespace AldaRia
                         
                         
                         lblClearMessage2.Text = "Clearing channels.  Please wait.";
-                        // Zero means the port check passed. Any other result skips the whole clear
-                        // and leaves the buttons disabled and m_bInProgress set.
+                        // Zero means the port check passed. Any other result skips the whole clear.
                         i = CheckCommPort();
                         if (i == 0)
                         {
@@ -113,7 +115,7 @@ namespace AldaRia
                                 m_bytCkSum &= 255;
                                 BuildMessage((byte)m_bytCkSum);
                                 // An empty string means no reply yet. The loop resends until some
-                                // input arrives or a stop is requested.
+                                // input arrives, a stop is requested or the retries run out.
                                 m_strDeviceInput = "";
                                 k = 0;
                                 while (m_strDeviceInput == "")
@@ -123,28 +125,29 @@ namespace AldaRia
                                     {
                                         break;
                                     }
-                                    // The error text is shown when k reaches the retry count. The
-                                    // loop itself exits only on a reply or a stop.
-                                    if (k == DEVICE_RETRY_COUNT)
+                                    // The error text is shown, and the loop ends, when k reaches the
+                                    // retry count with no reply.
+                                    if (m_strDeviceInput == "" && k == DEVICE_RETRY_COUNT)
                                     {
                                         lblClearMessage2.ForeColor = System.Drawing.Color.Red;
                                         m_cAuditFile.Log("Comm Error during Clear Channel");
                                         lblClearMessage2.Text = "There is a problem communicating with the device.  Please check all connections.";
+                                        break;
                                     }
                                     k++;
                                 }
                                 // Resets the colour that the retry branch may have turned red.
                                 lblClearMessage2.ForeColor = System.Drawing.Color.Black;
                                 // On a stop or an error, the row is not removed from the list.
-                                if (k == DEVICE_RETRY_COUNT || m_bStop)
+                                if (m_strDeviceInput == "" || m_bStop)
                                 {
                                     m_cAuditFile.Log("Error Clearing Channel: " + lsvTransmitters.CheckedItems[0].SubItems[0].Text + " " + lsvTransmitters.CheckedItems[0].SubItems[1].Text + " " + lsvTransmitters.CheckedItems[0].SubItems[2].Text);
-                                    lblClearMessage1.Text = "Error Clearing channel #" + iChannel.ToString();
+                                    lblClearMessage2.Text = "Error Clearing channel #" + (iChannel + 1).ToString();
                                 }
                                 else
                                 {
                                     
-                                    lblClearMessage2.Text = "Clearing Channnel #" + iChannel.ToString() + ".";
+                                    lblClearMessage2.Text = "Clearing Channnel #" + (iChannel + 1).ToString() + ".";
                                     // The mux name comes from the mux list, and the channel and ID
                                     // come from the transmitter row.
                                     m_cAuditFile.Log("Channel Cleared: " + lsvClearMuxes.CheckedItems[0].SubItems[2].Text + " " + lsvTransmitters.CheckedItems[0].SubItems[1].Text + " " + lsvTransmitters.CheckedItems[0].SubItems[2].Text);
@@ -171,6 +174,14 @@ namespace AldaRia
                             btnClearNext2.Enabled = true;
                             btnClearTransmitter1.Enabled = true;
                         }
+                        else
+                        {
+                            m_bInProgress = false;
+                            this.Cursor = System.Windows.Forms.Cursors.Default;
+                            btnClearBack2.Enabled = true;
+                            btnClearNext2.Enabled = true;
+                            btnClearTransmitter1.Enabled = true;
+                        }
                     }
                 }
                 else
@@ -182,8 +193,12 @@ namespace AldaRia
             catch (System.Exception ex)
             {
                 this.Cursor = System.Windows.Forms.Cursors.Default;
-                // Exceptions whose stack trace mentions AxMSComm are dropped without a message
-                // box. Only the cursor is reset.
+                m_bInProgress = false;
+                axMSComm1.PortOpen = false;
+                btnClearBack2.Enabled = true;
+                btnClearNext2.Enabled = true;
+                btnClearTransmitter1.Enabled = true;
+                // Exceptions whose stack trace mentions AxMSComm get no message box.
                 if (ex.StackTrace.IndexOf("AxMSComm") == -1)
                 {
                     MessageBox.Show("0x1D: There was an error: " + ex.Message, VersionInfo.m_strProgramTitle);
@@ -1012,9 +1027,8 @@ namespace AldaRia
                         while ((m_strDeviceInput == ""))
                         {
                             SendMessage();
-                            // Unlike the channel clear, this loop gives up after
-                            // DEVICE_RETRY_COUNT resends.
-                            if (k == DEVICE_RETRY_COUNT)
+                            // Gives up after DEVICE_RETRY_COUNT resends with no reply.
+                            if (m_strDeviceInput == "" && k == DEVICE_RETRY_COUNT)
                             {
                                 m_cAuditFile.Log("Comm Error during Clear Transmitter");
                                 break;
@@ -1022,7 +1036,7 @@ namespace AldaRia
 
                             k++;
                         }
-                        if ((k == DEVICE_RETRY_COUNT) || (m_bStop))
+                        if ((m_strDeviceInput == "") || (m_bStop))
                         {
                             m_cAuditFile.Log("Unsuccessful Clear Transmitter - " + strTransmitterID);
                             iRet = 1;
@@ -1060,6 +1074,7 @@ namespace AldaRia
             catch (System.Exception ex)
             {
                 this.Cursor = System.Windows.Forms.Cursors.Default;
+                axMSComm1.PortOpen = false;
                 if (ex.StackTrace.IndexOf("AxMSComm") == -1)
                 {
                     MessageBox.Show("0x14: There was an error: " + ex.Message, VersionInfo.m_strProgramTitle);

@@ -627,6 +627,7 @@ namespace AldaRia
 				}
 			}
 
+			sk1.Close();
 			SetCommChecked(m_strPort);
 		}
 
@@ -811,6 +812,8 @@ namespace AldaRia
                 m_bInProgress = false;
                 m_bStop = false;
                 this.Cursor = Cursors.Default;
+                mnuSetup.Enabled = true;
+                mnuActions.Enabled = true;
                 MessageBox.Show("0x1F: There was an error: " + excep.Message, VersionInfo.m_strProgramTitle);
             }
         }

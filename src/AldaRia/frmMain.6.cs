@@ -209,7 +209,7 @@ namespace AldaRia
 			iLoop = 1;
 			
 			// Repeats the write until SendWriteDevice returns 0; m_bStop is the only other way out
-			// of this loop.
+			// of this loop, and then nothing was written.
 			while (iLoop != 0)
 			{
 				iLoop = SendWriteDevice((byte) m_iAddress, bytChanHi, bytChanLo);
@@ -217,6 +217,10 @@ namespace AldaRia
 				{
 					break;
 				}
+			}
+			if (iLoop != 0)
+			{
+				return;
 			}
 			
 			// The log line uses the first checked mux row and the one-based channel number.
@@ -265,14 +269,11 @@ namespace AldaRia
 			}
 			else
 			{
-				// Rejects the letters G to Z and g to z in the first eight characters. Other
-				// symbols still pass here, and Convert.ToInt32 will throw on them later.
+				// Rejects anything but the hex digits 0 to 9, A to F and a to f in the first eight
+				// characters.
 				for (iLoop =0;iLoop<8;iLoop++)
 				{				
-					if (((txtAddTransID.Text[iLoop]>='G') 
-							&& (txtAddTransID.Text[iLoop]<='Z'))
-						|| ((txtAddTransID.Text[iLoop]>='g') 
-							&& (txtAddTransID.Text[iLoop]<='z')))
+					if (!System.Uri.IsHexDigit(txtAddTransID.Text[iLoop]))
 					{
 
 						MessageBox.Show(this, "An invalid Transmitter ID was entered.  "
@@ -376,7 +377,7 @@ namespace AldaRia
 			{
 				btnAddStopSearch1.Text = "Search";
 				m_bStop = true;
-				lblClearMessage1.Text = "Search stopped by user.  Please select device(s) to clear.";
+				lblAddMessage1.Text = "Search stopped by user.  Please select device(s) to clear.";
 			}
 			else
 			{

@@ -145,26 +145,45 @@ public class frmTRL8080 : Form  {
 	
 	
 	private void _runBackup()  {
-		string	strFilename = txtFilename.Text;
-		MapFA2EN	fmap = _es.readMapTableFromTRL8080();
+		try  {
+			string	strFilename = txtFilename.Text;
+			MapFA2EN	fmap = _es.readMapTableFromTRL8080();
 
-		MiscUtils.saveTable(strFilename, fmap, fmap.csvHeader());
-		_es.disconnect();
-		_percent(100);
-		_message("Backup complete.");
-		_enable(true);
+			MiscUtils.saveTable(strFilename, fmap, fmap.csvHeader());
+			_es.disconnect();
+			_percent(100);
+			_message("Backup complete.");
+			_enable(true);
+		} catch (Exception e)  {
+			_runFailed(e);
+		}
 	}
 	
 	
 	private void _runRestore()  {
-		MapFA2EN	fmap = new MapFA2EN();
-		MiscUtils.loadTable(txtFilename.Text, fmap);
+		try  {
+			MapFA2EN	fmap = new MapFA2EN();
+			MiscUtils.loadTable(txtFilename.Text, fmap);
 
-		_es.writeMapTableToTRL8080(fmap);
+			_es.writeMapTableToTRL8080(fmap);
+			_es.disconnect();
+
+			_percent(100);
+			_message("Restore complete.");
+			_enable(true);
+		} catch (Exception e)  {
+			_runFailed(e);
+		}
+	}
+	
+	
+	/// <summary>
+	/// A backup or restore thread that throws ends here: the port is let go, the error shown and
+	/// the buttons enabled again.
+	/// </summary>
+	private void _runFailed(Exception e)  {
 		_es.disconnect();
-
-		_percent(100);
-		_message("Restore complete.");
+		_message("{0} failed: {1}", _sFunctionality(), e.Message);
 		_enable(true);
 	}
 	
@@ -179,6 +198,7 @@ public class frmTRL8080 : Form  {
 		
 		if (!_es.pingTRL8080())  {
 			_message("Device not found at: \"{0}\"", strPortName);
+			_es.disconnect();
 			// Buttons are re-enabled so another port can be tried.
 			_enable(true);
 			return;
@@ -215,12 +235,11 @@ public class frmTRL8080 : Form  {
 	}
 	
 	
+	/// <summary>
+	/// Runs on the detection thread, so the pings keep the window responsive; each change to the
+	/// combo box is made on the UI thread.
+	/// </summary>
 	private void _refreshPortDropdown()  {
-		if (this.InvokeRequired)  {
-			this.BeginInvoke(new _AnonymousVoidDelegate( delegate() {  _refreshPortDropdown();  } ));
-			return;
-		}
-		
 		int	iPortToSelect = -1;
 		int	cPorts = cmbPorts.Items.Count;
 		
@@ -246,7 +265,7 @@ public class frmTRL8080 : Form  {
 			string	strNewPort = astr_[0] + "  " + astr_[1];
 			// Trim drops the trailing spaces when the tag is empty.
 			strNewPort = strNewPort.Trim();
-			cmbPorts.Items[iPort] = strNewPort;
+			Invoke(new _AnonymousVoidDelegate( delegate() {  cmbPorts.Items[iPort] = strNewPort;  } ));
 		}
 		
 		string	strSelect = "";
@@ -258,11 +277,15 @@ public class frmTRL8080 : Form  {
 			_message("TRL8080 not found");
 		}
 		
-		cmbPorts.Text = strSelect;
+		Invoke(new _AnonymousVoidDelegate( delegate() {  cmbPorts.Text = strSelect;  } ));
 	}
 	
 	
 	private void _detectPortsAsync()  {
+		// A scan still running would read the list while it is refilled, so it is ended first.
+		if (_detectThread != null)  {
+			_detectThread.Abort();
+		}
 		cmbPorts.Items.Clear();
 		
 		foreach(string sPortName in SelrotraPort.queryPorts(" [claimed elsewhere]"))  {
@@ -340,6 +363,9 @@ public class frmTRL8080 : Form  {
 		// Closing is refused while Done is disabled, from OK until a run or a failed ping
 		// re-enables the buttons.
 		e.Cancel = !btnCancel.Enabled;
+		if (!e.Cancel)  {
+			_detectThread.Abort();
+		}
 	}
 
 

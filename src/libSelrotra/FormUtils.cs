@@ -50,6 +50,9 @@ namespace libSelrotra
 
             if (dlg.ShowDialog() == DialogResult.OK)
                 backupFileName = dlg.FileName;
+            else
+                backupFileName = pth;
+            dlg.Dispose();
 
             Dbg.putLine("{0}: {1}", isOpen ? "OpenFileDialog" : "SaveFileDialog", backupFileName);
 

@@ -77,6 +77,8 @@ namespace libSelrotra {
         }
         public void Clear() {
             _ini = new Dictionary<string, Dictionary<string, string>>( StringComparer.OrdinalIgnoreCase );
+            // Forgets the cache too, so the next load reads the file again.
+            _filename = null;
         }
         private bool _isCached( string filename ) {
             if ( _ini == null )

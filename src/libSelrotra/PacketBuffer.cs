@@ -132,8 +132,8 @@ namespace libSelrotra
             if (iPos < _capacity)
             {
                 _data[iPos] = b;
-                if (_len < iPos)
-                    _len = iPos;
+                if (_len < iPos + 1)
+                    _len = iPos + 1;
             }
         }
         public byte[] readBytes(int nRead)

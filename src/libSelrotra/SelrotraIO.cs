@@ -179,7 +179,11 @@ namespace libSelrotra
 		public int sendBytes(byte[] bytes, int iOffset, int iCount){
 			try{
 				Dbg.putLine("send>>{0}", Dbg.asString(bytes));
-				_port.Write(bytes, iOffset, iCount);
+				// The receive thread sends the gateway configuration while a caller may already be
+				// sending its first request; one write at a time keeps both whole.
+				lock(_port){
+					_port.Write(bytes, iOffset, iCount);
+				}
 				return iCount;
 			} catch(System.IO.IOException e){
 				Dbg.putLine("SelrotraIO._sendPacket(); I/O exception: {0}", e.ToString());
@@ -274,7 +278,8 @@ namespace libSelrotra
 				if( !good )	iMax = i - 1;
 				else		iMin = i + 1;
 			}
-			return i;
+			// The first index that failed, which is the number of entries.
+			return iMin;
 		}
 		
 		/// <summary>
@@ -354,8 +359,9 @@ namespace libSelrotra
 					buff.writeByte(val = recvByte());
 					checksum += val;
 					// The sum is never truncated and no byte is below 0, so it is zero only when
-					// every read gave 0, which recvByte returns on failure.
-					if( checksum == 0 ) break; // port has probably closed
+					// every read gave 0, which recvByte returns on failure: nothing arrived, or the
+					// port has closed, which ends the loop at its test.
+					if( checksum == 0 ) continue;
 					
 					if( isConnected() ){
 						byte[]	bdata		= buff.dupBytes();

@@ -31,7 +31,9 @@ namespace libUtils {
 			SizeF i = img.MeasureString(txt, fnt);
 			Rectangle rect = new Rectangle(0,0,rctClient.Width,(int) i.Height);
 			rect.Offset(0,(rctClient.Height-rect.Height)/2);
-			img.DrawString(txt, fnt, new SolidBrush(cText), rect, s);
+			using (SolidBrush brText = new SolidBrush(cText))
+				img.DrawString(txt, fnt, brText, rect, s);
+			s.Dispose();
 		}
 	}
 }

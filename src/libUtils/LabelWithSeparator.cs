@@ -33,7 +33,8 @@ namespace libUtils
 			Font		fntText	= this.Font;
 
 			// background
-			img.FillRectangle(new SolidBrush(cBackg), rClient);
+			using (SolidBrush brBackg = new SolidBrush(cBackg))
+				img.FillRectangle(brBackg, rClient);
 			
 			// text
 			int hAlign = 0;
@@ -59,6 +60,7 @@ namespace libUtils
 				, rClient.Width-iTextWidth-iTextPad
 				, iTextBodySep);
 			ControlPaint.DrawBorder3D(img, rSep, Border3DStyle.Etched, Border3DSide.Top);
+			img.Dispose();
 			
 			// present
 			drawBufferOntoScreen(e);			

@@ -43,6 +43,7 @@ namespace libUtils
 			// Text is always centered, whatever TextAlignment holds.
 			hAlign = 0;
 			DrawUtils.drawStringVCentered(img, szText, fntText, cText, rClient, hAlign);
+			img.Dispose();
 			drawBufferOntoScreen(e);			
 		}
 	}

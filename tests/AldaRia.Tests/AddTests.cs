@@ -43,6 +43,20 @@ namespace AldaRia.Tests {
         }
 
         [Fact]
+        public void AWriteTheMuxNeverTookIsNotReportedWhenTheUserCancels() {
+            Rig.Run(() => {
+                using (Rig.Stand bus = Rig.Bus()) {
+                    frmMain f = ToAddStep();
+                    bus.Signal("STOP");
+                    Rig.Later(500, () => Rig.Click(f, "btnAddCancel2"));
+                    Add(f, "12", "1a2b3c4d");
+                    Assert.DoesNotContain("Channel Added", Rig.Log());
+                    Assert.DoesNotContain("successfully written", Rig.Get<Label>(f, "lblAddMessage2").Text);
+                }
+            });
+        }
+
+        [Fact]
         public void AnOccupiedChannelIsOverwrittenOnlyWhenConfirmedAndARegisteredIdIsRefused() {
             Rig.Run(() => {
                 using (Rig.Bus()) {
@@ -79,13 +93,14 @@ namespace AldaRia.Tests {
                     string channelRange = "The channel number is invalid.  Please enter a channel number between 1 and 300.";
                     string badId = "An invalid Transmitter ID was entered.  Please check the ID you have entered.";
                     string spaces = "An invalid Transmitter ID was entered.  The transmitter ID must be 8 characters long, and must not contain any spaces.";
-                    Rig.Answer("OK", "OK", "OK", "OK", "OK");
+                    Rig.Answer("OK", "OK", "OK", "OK", "OK", "OK");
                     Add(f, "", "1A2B3C4D");
                     Add(f, "0", "1A2B3C4D");
                     Add(f, "301", "1A2B3C4D");
                     Add(f, "20", "1A2G3C4D");
                     Add(f, "20", "1A2B 3C4");
-                    Assert.Equal(new[] { "Please enter a Channel Number.", channelRange, channelRange, badId, spaces }, Rig.Messages.GetRange(1, 5));
+                    Add(f, "20", "1A2B3C4-");
+                    Assert.Equal(new[] { "Please enter a Channel Number.", channelRange, channelRange, badId, spaces, badId }, Rig.Messages.GetRange(1, 6));
                     Assert.DoesNotContain("Channel Added", Rig.Log());
                     Assert.Null(Channels(f)[19]);
                 }

@@ -55,6 +55,47 @@ namespace AldaRia.Tests {
         }
 
         [Fact]
+        public void ClearChannelsGivesUpOnASilentMuxAndAfterAPortErrorAndThenClearsAgain() {
+            Rig.Run(() => {
+                Rig.Stand bus = Rig.Bus();
+                frmMain f = ToDevices();
+                Rig.Click(f, "btnClearNext2");
+                // Without a retry limit the clear would still be running; the user would stop it.
+                bool rescued = false, looked = false;
+                Rig.Later(3000, () => {
+                    looked = true;
+                    rescued = Rig.Get<bool>(f, "m_bInProgress");
+                    if (rescued)
+                        Rig.Click(f, "btnClearChannel1");
+                });
+                bus.Signal("STOP");
+                Rig.Answer("Yes");
+                Rig.Click(f, "btnClearChannel1");
+                Assert.False(rescued);
+                Assert.Contains("Comm Error during Clear Channel", Rig.Log());
+                Assert.Contains("Error Clearing Channel: 5 1 030AB305", Rig.Log());
+                Assert.Equal(3, Rig.Get<ListView>(f, "lsvTransmitters").CheckedItems.Count);
+
+                // The cable is pulled: the port check fails, and the page stays usable.
+                bus.Dispose();
+                Rig.Answer("Yes", "OK", "OK");
+                Rig.Click(f, "btnClearChannel1");
+                Assert.Contains("The selected comm port is in use, or is not a valid comm port.  Please select another comm port.", Rig.Messages);
+                Assert.False(Rig.Get<bool>(f, "m_bInProgress"));
+                Assert.True(Rig.Get<Button>(f, "btnClearNext2").Enabled);
+
+                // Plugged in again, the same selection is cleared, though the failed check left the stop flag set.
+                using (Rig.Bus()) {
+                    Rig.Answer("Yes");
+                    Rig.Click(f, "btnClearChannel1");
+                    Assert.Empty(Devices(f));
+                    Assert.Contains("Channel Cleared: 00012345 40 01ABCDEF", Rig.Log());
+                }
+                Rig.WaitFor(() => looked);
+            });
+        }
+
+        [Fact]
         public void ClearTransmitterClearsTheIdTypedInTheDialog() {
             Rig.Run(() => {
                 using (Rig.Bus()) {

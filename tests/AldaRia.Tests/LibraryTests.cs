@@ -30,6 +30,30 @@ namespace AldaRia.Tests {
         }
 
         [Fact]
+        public void APacketKeepsItsLastByteAndAnIniFileIsReadAgainAfterClear() {
+            Assert.Equal(new byte[] { 0xF0, 8, 1 }, new PacketBuffer(new byte[] { 0xF0, 8, 1 }).dupBytes());
+
+            string path = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllLines(path, new[] { "[Comm]", "Port=3" });
+            IniFile ini = new IniFile();
+            ini.LoadIniFile(path);
+            ini.Clear();
+            ini.LoadIniFile(path);
+            Assert.Equal("3", ini.GetValue("Comm", "Port"));
+        }
+
+        [Fact]
+        public void TheBoardStillAnswersAfterTheLineWasQuietForSeconds() {
+            using (Rig.Board("/dev/ttyUSB6")) {
+                SelrotraIO io = new SelrotraIO("/dev/ttyUSB6");
+                Assert.True(io.connect());
+                System.Threading.Thread.Sleep(3500);
+                Assert.True(io.pingTRL8080());
+                io.disconnect();
+            }
+        }
+
+        [Fact]
         public void ProgressBarWithTextPaintsTheTrackWithItsTextInTheMiddle() {
             Rig.Run(() => {
                 Application.EnableVisualStyles();

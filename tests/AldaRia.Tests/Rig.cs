@@ -129,6 +129,11 @@ namespace AldaRia.Tests {
                 WaitFor(() => File.Exists(link), 10);
             }
 
+            /// <summary>Sends the stand-in a signal; STOP makes it a device that has gone silent.</summary>
+            public void Signal(string signal) {
+                Process.Start("kill", "-" + signal + " " + _p.Id).WaitForExit();
+            }
+
             public void Dispose() {
                 _p.Kill();
                 _p.WaitForExit();

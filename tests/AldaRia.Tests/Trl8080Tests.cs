@@ -10,16 +10,16 @@ namespace AldaRia.Tests {
 
         /// <summary>
         /// Opens the SelroTra dialog from its menu; once the board is found, acts on it, runs the
-        /// backup or restore and closes it with Done.
+        /// backup or restore until the status shows result, and closes it with Done.
         /// </summary>
-        static void RunDialog(frmMain f, string menu, Action<Form> prepare) {
+        static void RunDialog(frmMain f, string menu, Action<Form> prepare, string result = " complete.") {
             Rig.Later(100, () => {
                 Form d = Rig.OpenForm(typeof(frmTRL8080));
                 Label status = Rig.Get<Label>(d, "lblProgress");
                 Rig.WaitFor(() => status.Text == "Found TRL8080 at " + PORT + "  [TRL8080]");
                 prepare(d);
                 Rig.Click(d, "btnOK");
-                Rig.WaitFor(() => status.Text.EndsWith(" complete."));
+                Rig.WaitFor(() => status.Text.Contains(result));
                 Rig.Click(d, "btnCancel");
             });
             Rig.Click(f, menu);
@@ -31,8 +31,17 @@ namespace AldaRia.Tests {
                 using (Rig.Board(PORT)) {
                     Rig.Settings();
                     frmMain f = Rig.Start();
+                    // A folder that is not there: the backup fails, says so and lets the dialog close.
+                    string missing = Path.GetFullPath(Path.Combine("missing", "table.TRL8080"));
+                    RunDialog(f, "mnuTrl8080Backup", d => Rig.Get<TextBox>(d, "txtFilename").Text = missing, "Backup failed: ");
+
                     string file = null;
-                    RunDialog(f, "mnuTrl8080Backup", d => file = Rig.Get<TextBox>(d, "txtFilename").Text);
+                    RunDialog(f, "mnuTrl8080Backup", d => {
+                        // Browsing and cancelling keeps the whole path.
+                        Rig.Answer("Cancel");
+                        Rig.Click(d, "btnBrowse");
+                        file = Rig.Get<TextBox>(d, "txtFilename").Text;
+                    });
                     Assert.StartsWith(VersionInfo.docsPath() + @"\SelroTra - ", file);
                     Assert.Equal(new[] { "FA,EN", "2001,101", "2002,102", "3017,205" }, File.ReadAllLines(file));
                 }
